@@ -1,0 +1,22 @@
+namespace Camera
+{
+    /// <summary>
+    /// Pairs a raw camera property code with its display text; Auto is the shared entry whose code
+    /// is 0.
+    /// </summary>
+    public struct CameraProperty
+    {
+        public CameraProperty(uint v, string s)
+            : this()
+        {
+            this.Value = v;
+            this.Description = s;
+        }
+
+        public uint Value { get; set; }
+
+        public string Description { get; set; }
+
+        public static CameraProperty Auto = new CameraProperty(0, "Auto");
+    }
+}

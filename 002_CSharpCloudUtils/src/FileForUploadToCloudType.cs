@@ -1,0 +1,13 @@
+namespace CSharpCloudUtils
+{
+    /// <summary>
+    /// Tells the upload file kinds apart; the movie class sets MOVIE.
+    /// </summary>
+    public enum FileForUploadToCloudType
+    {
+        UNKNOWN,
+        IMAGE,
+        MOVIE,
+        FIREMETRICS_JSON
+    }
+}
