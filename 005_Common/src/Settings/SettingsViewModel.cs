@@ -11,7 +11,7 @@ namespace Common.Settings
     /// not by type alone.
     /// </summary>
     [Export("SettingsViewModel", typeof(SettingsViewModel))]
-    public class SettingsViewModel
+    public class SettingsViewModel : ISettingsViewModel
     {
         public SettingsViewModel()
         {
