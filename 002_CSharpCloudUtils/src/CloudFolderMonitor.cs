@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using System.Threading;
 using System.Net;
+using Cloud_API_ManagedWrapper;
 
 namespace CSharpCloudUtils
 {
@@ -370,7 +371,7 @@ namespace CSharpCloudUtils
 
 						COpResultManaged uploadOpResult = fileForUpload.UploadFile( m_uploadType );
 						bool isSuccess = CloudResponseUtils.CheckResponse( uploadOpResult );
-						LogEventType logEventType = ( isSuccess ? LogEventType.LE_UPLOADING_FILE_SUCCESS : LogEventType.LE_UPLOADING_FILE_ERROR );
+						LogEventType logEventType = ( isSuccess ? LogEventType.LE_FILE_UPLOADED : LogEventType.LE_ERROR_UPLOADING_FILE );
 						LogManager.GetInstance().AddEvent( new LogEvent( logEventType, fileLabel + Environment.NewLine + uploadOpResult.GetString(), fileForUpload ) );
 						
 						if ( isSuccess )
@@ -409,7 +410,7 @@ namespace CSharpCloudUtils
 
 					try
 					{
-						LogEventType logEventType = ( isUploaded ? LogEventType.LE_FILE_MOVED_TO_UPLOADED : LogEventType.LE_FILE_MOVED_TO_REJECTED );
+						LogEventType logEventType = ( isUploaded ? LogEventType.LE_MOVING_TO_UPLOADED : LogEventType.LE_MOVING_TO_REJECTED );
 						Log( logEventType, fileLabel + " -> " + moveToFolder );
 						File.Move( fileForUpload.GetFileName(), newPath );
 					}
@@ -437,7 +438,7 @@ namespace CSharpCloudUtils
 			bool dataWasReceived = false;
 
 			CCloudAPIManaged manager = CCloudAPIManaged.GetInstance( m_uploadType );
-			manager.SetBaseURL(CSharpUtils.ExternalPreferences.LoadPreference(CSharpUtils.ExternalPreferences.ExternalPreference.BASE_URL));
+			manager.SetBaseURL(CSharpUtils.ExternalPreferences.LoadPreference(CSharpUtils.ExternalPreferences.ExternalPreference.cloudUrl_str));
 			manager.SetAuthorizationParams( m_clientParams.UserName, m_clientParams.Secret );
 			COpResultManaged opResult = manager.GetStones();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using CSharpUtils;
+using Cloud_API_ManagedWrapper;
 
 namespace CSharpCloudUtils
 {
@@ -111,7 +112,7 @@ namespace CSharpCloudUtils
         {
             // creating upload session
             CCloudAPIManaged fum = CCloudAPIManaged.GetInstance(in_uploadType);
-            fum.SetBaseURL(CSharpUtils.ExternalPreferences.LoadPreference(CSharpUtils.ExternalPreferences.ExternalPreference.EP_CLOUD_API_ADDRESS));
+            fum.SetBaseURL(CSharpUtils.ExternalPreferences.LoadPreference(CSharpUtils.ExternalPreferences.ExternalPreference.cloudUrl_str));
             fum.SetAuthorizationParams(m_clientParams.UserName, m_clientParams.Secret);
 
 

@@ -8,6 +8,7 @@ namespace CSharpCloudUtils
         UNKNOWN,
         IMAGE,
         MOVIE,
-        FIREMETRICS_JSON
+        FIREMETRICS_JSON,
+        VIDEORECORD_JSON
     }
 }
