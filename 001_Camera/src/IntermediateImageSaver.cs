@@ -118,7 +118,8 @@ namespace Camera
             {
                 return;
             }
-            foreach (var dir in Directory.GetDirectories(savePath))
+            // Session folder names sort in time order, so the oldest come first.
+            foreach (var dir in Directory.GetDirectories(savePath).OrderBy(d => d))
             {
                 folders.Add(dir);
                 long size = GetFolderSize(dir);
@@ -126,10 +127,10 @@ namespace Camera
                 sum += size;
             }
             int eraseIndex;
-            // Deletes folders in the order GetDirectories returns them, starting at index 0, while
-            // more than minCount remain and the total exceeds the limit. Example: 7 folders,
-            // minCount 5, a 1 GB limit and 3 GB in total remove at most the first two.
-            for (eraseIndex = folders.Count; eraseIndex >= minCount && sum > maxGBCount * 1024 * 1024 * 1024; --eraseIndex)
+            // Deletes the oldest folders, starting at index 0, while more than minCount remain and
+            // the total exceeds the limit. Example: 7 folders, minCount 5, a 1 GB limit and 3 GB
+            // in total remove at most the first two.
+            for (eraseIndex = folders.Count; eraseIndex > minCount && sum > maxGBCount * 1024 * 1024 * 1024; --eraseIndex)
             {
                 Directory.Delete(folders[folders.Count - eraseIndex], true);
                 sum -= foldersSize[folders.Count - eraseIndex];
