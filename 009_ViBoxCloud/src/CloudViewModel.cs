@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.Win32;
+using Cloud_API_ManagedWrapper;
 
 namespace ViBoxCloud
 {
@@ -86,7 +87,7 @@ namespace ViBoxCloud
                 return false;
             }
 
-            if (in_response.GetCode() != ResultCodeManaged.ResultCode_OK
+            if (in_response.GetCode() != ResultCodeManaged.OK
                 || in_response.GetHTTPStatusCode() / 100 != 2)
             {
                 return false;
@@ -139,7 +140,7 @@ namespace ViBoxCloud
                     // the completed handler reports an error.
                     args.Result = null;
 
-                    if (!manager.SetCollectorURL(CatalogUrl))
+                    if (!manager.SetBaseURL(CatalogUrl))
                     {
                         return;
                     }
@@ -187,7 +188,7 @@ namespace ViBoxCloud
                     CCloudAPIManaged manager = CCloudAPIManaged.GetInstance();
                     args.Result = null;
 
-                    if (!manager.SetCollectorURL(CatalogUrl))
+                    if (!manager.SetBaseURL(CatalogUrl))
                     {
                         return;
                     }
@@ -258,7 +259,7 @@ namespace ViBoxCloud
             }
             CCloudAPIManaged manager = CCloudAPIManaged.GetInstance();
 
-            manager.SetCollectorURL(CatalogUrl);
+            manager.SetBaseURL(CatalogUrl);
             manager.SetAuthorizationParams(ManufacturerID, ManufacturerKey);
             COpResultManaged res = manager.GetStoneParams(id);
             if (res == null)

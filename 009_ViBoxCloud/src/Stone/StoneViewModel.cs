@@ -11,6 +11,7 @@ using System.Waf.Applications;
 using System.Windows.Data;
 using System.Globalization;
 using System.Windows.Threading;
+using Cloud_API_ManagedWrapper;
 
 namespace ViBoxCloud.Stone
 {
