@@ -28,7 +28,7 @@ namespace FrontEnd.Tests
             ExternalPreferences.SavePreference(Pref.cloudUrl_str, "http://stand-in.test/" + _run + "/");
             _stones = Path.Combine(Path.GetTempPath(), "CloudApiStandIn", "stand-in.test", _run, "stones");
             string stone = Directory.CreateDirectory(Path.Combine(_stones, "S1")).FullName;
-            File.WriteAllText(Path.Combine(stone, "fields.txt"), "color=D\nweight=1.25\n");
+            File.WriteAllText(Path.Combine(stone, "fields.txt"), "color=D\ncarat=1.25\n");
             File.WriteAllText(Path.Combine(stone, "basis_top.txt"), "1 0 0.5\n-2.25 0 1");
             File.WriteAllText(Path.Combine(stone, "model.dmc"), "model of S1");
             Directory.CreateDirectory(Path.Combine(_stones, "S2"));
@@ -79,7 +79,7 @@ namespace FrontEnd.Tests
             var cloud = new CloudViewModel();
 
             Assert.Equal("D", cloud.GetStoneParams("S1").GetField("color"));
-            Assert.Equal("1.25", cloud.GetStoneParams("S1").GetField("weight"));
+            Assert.Equal("1.25", cloud.GetStoneParams("S1").GetField("carat"));
             Assert.Null(cloud.GetStoneParams("S9"));
             Assert.Null(cloud.GetStoneParams(""));
         }
