@@ -62,10 +62,7 @@ namespace ImageProcessorWrapper
 
         public PhotoImage MakeExportImage(PhotoImage image, bool option)
         {
-            lock (image.Pixels)
-            {
-                return new PhotoImage(new Bitmap(image.Pixels, _size));
-            }
+            return new PhotoImage(new Bitmap(image.Pixels, _size));
         }
     }
 }

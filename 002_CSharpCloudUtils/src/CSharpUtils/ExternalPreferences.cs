@@ -38,6 +38,11 @@ namespace CSharpUtils
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CloudUploader");
         }
 
+        private static string GetPreferencesFilePath()
+        {
+            return Path.Combine(GetPreferencesFolderPath(), "User.config");
+        }
+
         /// <summary>
         /// Null when the preference was never saved.
         /// </summary>
@@ -45,7 +50,7 @@ namespace CSharpUtils
         {
             lock (s_fileLock)
             {
-                string path = Path.Combine(GetPreferencesFolderPath(), "User.config");
+                string path = GetPreferencesFilePath();
                 XElement entry = File.Exists(path) ? FindEntry(XDocument.Load(path), preference) : null;
                 return entry == null ? null : CryptUtils.FromBase64((string)entry.Attribute("value"));
             }
@@ -55,7 +60,7 @@ namespace CSharpUtils
         {
             lock (s_fileLock)
             {
-                string path = Path.Combine(GetPreferencesFolderPath(), "User.config");
+                string path = GetPreferencesFilePath();
                 XDocument document = File.Exists(path) ? XDocument.Load(path)
                     : new XDocument(new XElement("configuration", new XElement("appSettings")));
                 XElement entry = FindEntry(document, preference);

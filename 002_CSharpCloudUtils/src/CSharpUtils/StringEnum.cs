@@ -23,9 +23,8 @@ namespace CSharpUtils
         /// </summary>
         public static string GetString(Enum value)
         {
-            var field = value.GetType().GetField(value.ToString());
-            var attributes = field == null ? new StringValueAttribute[0]
-                : (StringValueAttribute[])field.GetCustomAttributes(typeof(StringValueAttribute), false);
+            var attributes = (StringValueAttribute[])value.GetType().GetField(value.ToString())
+                .GetCustomAttributes(typeof(StringValueAttribute), false);
             return attributes.Length > 0 ? attributes[0].Value : value.ToString();
         }
     }
