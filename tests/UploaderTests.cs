@@ -17,7 +17,7 @@ namespace FrontEnd.Tests
     public class UploaderTests
     {
         [Fact]
-        public void MonitorUploadsAMovieRejectsOtherFilesAndLogsTheLink()
+        public void MonitorUploadsAMovieAndMetricRecordsRejectsOtherFilesAndLogsTheLink()
         {
             using (var appData = new TempAppData())
             {
@@ -29,7 +29,12 @@ namespace FrontEnd.Tests
                 ExternalPreferences.SavePreference(Pref.clientSec_str, "secret");
                 File.WriteAllText(monitored + "x_STONE_y_HASH.mp4", "movie");
                 File.WriteAllText(monitored + "notes.txt", "notes");
+                foreach (string name in new[] { "g_S1_r_rec_metrics_x.json", "g_S1_r_rec_start.json", "g_S1_r_rec2_stop.json", "g_S1_r_busy_start.json" })
+                    File.WriteAllText(monitored + name, name);
+                var busyMetrics = new FileStream(monitored + "g_S1_r_busy_metrics_x.json", FileMode.Create, FileAccess.Write, FileShare.None);
+                busyMetrics.WriteByte((byte)'{');
                 var settings = new CloudUserSettings();
+                settings.LocalFoldersSettings.FolderForRejected = rejected.TrimEnd(Path.DirectorySeparatorChar);
                 string run = Guid.NewGuid().ToString("N"), url = "http://stand-in.test/" + run + "/";
                 ExternalPreferences.SavePreference(Pref.cloudUrl_str, url);
                 string logFile = Path.Combine(appData.Root, "CloudUploader", "CloudUploader.log");
@@ -37,14 +42,26 @@ namespace FrontEnd.Tests
                 var monitor = new CloudFolderMonitor();
                 Assert.True(monitor.Initialize(new ClientParams(), settings, CloudUploadTargetManaged.COLLECTOR, false));
                 var clock = Stopwatch.StartNew();
+                while (Directory.GetFiles(monitored).Length > 2 && clock.Elapsed.TotalSeconds < 30)
+                    Thread.Sleep(200);
+                Thread.Sleep(1500);
+                string[] leftWhileWritten = Directory.GetFiles(monitored).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+                string metrics = Path.Combine(Path.GetTempPath(), "CloudApiStandIn", "stand-in.test", run, "metrics");
+                string[] metricsWhileWritten = Directory.GetFiles(metrics).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+                busyMetrics.WriteByte((byte)'}');
+                busyMetrics.Dispose();
                 while (!ReadLog(logFile).Contains("LE_URL_OBTAINED_FOR_MEDIA") && clock.Elapsed.TotalSeconds < 60)
                     Thread.Sleep(500);
                 monitor.Clear();
 
                 try
                 {
+                    Assert.Equal(new[] { "g_S1_r_busy_metrics_x.json", "g_S1_r_busy_start.json" }, leftWhileWritten);
+                    Assert.Equal(new[] { "g_S1_r_rec_metrics_x.json", "g_S1_r_rec_start.json" }, metricsWhileWritten);
+                    Assert.Equal("{}", File.ReadAllText(Path.Combine(metrics, "g_S1_r_busy_metrics_x.json")));
                     Assert.True(File.Exists(uploaded + "x_STONE_y_HASH.mp4"));
                     Assert.True(File.Exists(rejected + "notes.txt"));
+                    Assert.True(File.Exists(rejected + "g_S1_r_rec2_stop.json"));
                     Assert.Empty(Directory.GetFiles(monitored));
 
                     CCloudAPIManaged api = CCloudAPIManaged.GetInstance();

@@ -141,13 +141,16 @@ namespace CSharpCloudUtils
 		/// </summary>
 		private void FindAvailableForUploadFiles()
 		{
-			string[] filesInFolder = Directory.GetFiles( m_userSettings.LocalFoldersSettings.FolderForMonitoring, "*.*" );
-			if ( filesInFolder == null )
-				return;
-
 			lock ( m_availableForUploadFiles )
 			{
+				// Listed under the lock, so files the worker has just uploaded and moved are not
+				// listed again.
+				string[] filesInFolder = Directory.GetFiles( m_userSettings.LocalFoldersSettings.FolderForMonitoring, "*.*" );
+				if ( filesInFolder == null )
+					return;
+
 				// NOTE: find fireos metrics files
+				List< string > busyRecordNames = new List< string >();
 				bool fireosMetricsFoundInPreviousStep = true;
 				// The inner loop breaks after each metrics file it handles, so the folder listing
 				// is rescanned until a pass finds no unqueued metrics file.
@@ -179,6 +182,14 @@ namespace CSharpCloudUtils
 
 							string videoRecordName = g + "_" + stoneID + "_" + stoneRevision + "_" + videoRecordID;
 
+							// A record with a file still being written is left whole, its files
+							// included, for a later tick.
+							if ( Array.Exists( filesInFolder, f => BelongsToRecord( f, videoRecordName ) && CSharpUtils.FileUtils.IsFileInUse( f ) ) )
+							{
+								busyRecordNames.Add( videoRecordName );
+								continue;
+							}
+
 							List< string > fileNamesForUpload = new List< string >();
 							fileNamesForUpload.Add( filePath );
 
@@ -187,11 +198,7 @@ namespace CSharpCloudUtils
 							{
 								if ( !CheckFileNameInFilesForUpload( filePathCompare ) && !( filePath == filePathCompare ) )
 								{
-									string fileNameCompare = Path.GetFileName( filePathCompare );
-									// A plain prefix match, so any file starting with the record
-									// prefix is attached, including one whose record ID only
-									// begins with this one's.
-									if ( fileNameCompare.StartsWith( videoRecordName ) )
+									if ( BelongsToRecord( filePathCompare, videoRecordName ) )
 									{
 										try
 										{
@@ -234,9 +241,10 @@ namespace CSharpCloudUtils
 				// NOTE: find photos and movies
 				foreach ( string filePath in filesInFolder )
 				{
-					// Files still being written are skipped and retried on a later tick. Metrics
-					// files were already queued above, so the name check skips them.
-					if ( !CheckFileNameInFilesForUpload( filePath ) && !CSharpUtils.FileUtils.IsFileInUse( filePath ) )
+					// Files still being written, and those of a record left above, are skipped and
+					// retried on a later tick. Metrics files were already queued above, so the name
+					// check skips them.
+					if ( !CheckFileNameInFilesForUpload( filePath ) && !CSharpUtils.FileUtils.IsFileInUse( filePath ) && !busyRecordNames.Exists( name => BelongsToRecord( filePath, name ) ) )
 					{
 						try
 						{
@@ -255,6 +263,16 @@ namespace CSharpCloudUtils
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// A file belongs to the record "g_stone_rev_rec" when its name continues that prefix with
+		/// '_' or '.', so the files of a record "g_stone_rev_rec2" do not.
+		/// </summary>
+		private static bool BelongsToRecord( string filePath, string videoRecordName )
+		{
+			string fileName = Path.GetFileName( filePath );
+			return fileName.StartsWith( videoRecordName + "_" ) || fileName.StartsWith( videoRecordName + "." );
 		}
 
 		private bool CheckFileNameInFilesForUpload( string filePath )
@@ -332,13 +350,13 @@ namespace CSharpCloudUtils
 		// for right log events order
 		private static int CompareAvailableFiles( FileForUploadToCloud x, FileForUploadToCloud y )
 		{
-			bool xIsFireOSMetricsFile = ( x.GetType() == typeof( FileForUploadToCloudUnknown ) );
-			bool yIsFireOSMetricsFile = ( y.GetType() == typeof( FileForUploadToCloudUnknown ) );
+			bool xIsFireOSMetricsFile = ( x.GetType() == typeof( FileForUploadToCloudFireMetrics ) );
+			bool yIsFireOSMetricsFile = ( y.GetType() == typeof( FileForUploadToCloudFireMetrics ) );
 
 			if ( xIsFireOSMetricsFile && !yIsFireOSMetricsFile )
-				return +1;
-			if ( !xIsFireOSMetricsFile && yIsFireOSMetricsFile )
 				return -1;
+			if ( !xIsFireOSMetricsFile && yIsFireOSMetricsFile )
+				return +1;
 
 			return 0;
 		}
@@ -394,8 +412,7 @@ namespace CSharpCloudUtils
 					}
 
 					string moveToFolder = ( isUploaded ? m_userSettings.LocalFoldersSettings.FolderForUploaded : m_userSettings.LocalFoldersSettings.FolderForRejected );
-					// Plain concatenation, so the folder setting must end with a path separator.
-					string newPath = moveToFolder + fileName;
+					string newPath = Path.Combine( moveToFolder, fileName );
 					try
 					{
 						// An existing file of the same name is deleted first because File.Move
@@ -537,9 +554,9 @@ namespace CSharpCloudUtils
 		{
 			try
 			{
-				WebClient client = new WebClient();
-				client.OpenRead( "http://www.google.com" );
-				return true;
+				using ( WebClient client = new WebClient() )
+				using ( client.OpenRead( "http://www.google.com" ) )
+					return true;
 			}
 			catch ( WebException e )
 			{

@@ -120,7 +120,7 @@ namespace CSharpCloudUtils
             // the filename; the last argument is 300 and then 460.
             string hash = CSharpUtils.StringUtils.GenerateRandomString(10u);
             COpResultManaged retOpRes = fum.UploadVideoInAllFormats(m_stoneName1, m_fileName, hash, ExternalPreferences.GetTempFolderPath(),
-                m_imagesMaxSideSize, m_imagesQScale, 300u);
+                m_webmMaxSideSize, m_imagesMaxSideSize, m_imagesQScale, 300u);
 
             // The second upload runs only if the first passes the check; otherwise the first
             // result is returned.
@@ -132,7 +132,7 @@ namespace CSharpCloudUtils
 
             // now uploading video to create new frame for movie
             return fum.UploadVideoInAllFormats(m_stoneName1, m_fileName, m_hash, ExternalPreferences.GetTempFolderPath(),
-                m_imagesMaxSideSize, m_imagesQScale, 460u);
+                m_webmMaxSideSize, m_imagesMaxSideSize, m_imagesQScale, 460u);
         }
 
         /// <summary>

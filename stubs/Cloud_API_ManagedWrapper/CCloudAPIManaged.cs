@@ -54,7 +54,7 @@ namespace Cloud_API_ManagedWrapper
         /// Stores the video as it is; the stand-in makes no other formats.
         /// </summary>
         public COpResultManaged UploadVideoInAllFormats(string stoneID, string fileName, string hash, string tempFolder,
-            uint imagesMaxSideSize, uint imagesQScale, uint framesSideSize)
+            uint webmMaxSideSize, uint imagesMaxSideSize, uint imagesQScale, uint framesSideSize)
         {
             return StoreFile(stoneID, "videos", fileName, hash);
         }

@@ -12,7 +12,7 @@ namespace CSharpUtils
         {
             try
             {
-                using (new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     return false;
                 }
