@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Common.Composition;
 using Common.Metadata;
+using Common.Presets;
 using Common.Settings;
 using Common.Tools;
 using Common.Utils;
@@ -122,6 +123,15 @@ namespace FrontEnd.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void EachNewPresetHasItsOwnID()
+        {
+            var preset = new SimplePreset();
+
+            Assert.NotEqual(Guid.Empty, preset.ID);
+            Assert.NotEqual(preset.ID, new SimplePreset().ID);
         }
 
         [Fact]

@@ -59,10 +59,14 @@ namespace Common.Notifications
       if (notification == null)
         return;
 
-      if (_notifications.Contains(notification))
-        _notifications.Remove(notification);
+      // A buffered notification is only dropped from the buffer; removing a shown one promotes
+      // the oldest buffered notification.
+      if (!_notifications.Remove(notification))
+      {
+        buffer.Remove(notification);
+        return;
+      }
 
-      // Every removal call with a non-null argument promotes the oldest buffered notification.
       if (buffer.Count > 0)
       {
         _notifications.Add(buffer[0]);

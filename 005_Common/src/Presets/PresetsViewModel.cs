@@ -59,7 +59,7 @@ namespace Common.Presets
       {
         _addItemString = value;
         if (_presetsCollection.Count > 1)
-          _presetsCollection[_presetsCollection.Count - _presetsCollection.Select(p => !p.IsEditable).Count() + 1].Name = value;
+          _presetsCollection[_presetsCollection.Count - _presetsCollection.Where(p => !p.IsEditable).Count() + 1].Name = value;
       }
     }
 
@@ -223,7 +223,7 @@ namespace Common.Presets
 
       private int GetInsertIndex()
       {
-        return _presetsCollection.Count - _presetsCollection.Select(p => !p.IsEditable).Count() + 1; 
+        return _presetsCollection.Count - _presetsCollection.Where(p => !p.IsEditable).Count() + 1; 
       }
 
       /// <summary>

@@ -20,7 +20,7 @@ namespace Common.Presets
     #endregion
     public SimplePreset()
     {
-      this.ID = new Guid();
+      this.ID = Guid.NewGuid();
       IsVisibleOnDropDown = true;
 
     }
