@@ -87,7 +87,10 @@ namespace MovieExporterWrapper
             {
                 // Free unmanaged resources
                 if (m_hMovieExporterDll != IntPtr.Zero)
+                {
                     Module1.FreeLibrary(m_hMovieExporterDll);
+                    m_hMovieExporterDll = IntPtr.Zero;
+                }
             }
             else if(!disposing)
             {
@@ -109,14 +112,20 @@ namespace MovieExporterWrapper
 
             // Free unmanaged resources
             if (m_hMovieExporterDll != IntPtr.Zero)
+            {
                 Module1.FreeLibrary(m_hMovieExporterDll);
+                m_hMovieExporterDll = IntPtr.Zero;
+            }
         }
 
         private void ReleaseLibrary()
         {
             // Free unmanaged resources
             if (m_hMovieExporterDll != IntPtr.Zero)
+            {
                 Module1.FreeLibrary(m_hMovieExporterDll);
+                m_hMovieExporterDll = IntPtr.Zero;
+            }
         }
     }
 }
