@@ -7,23 +7,32 @@ namespace UIElements.Controls {
             InitializeComponent();
 
             // The handlers are hooked on Loaded because MainWindow may not be set during
-            // construction. With no main window, IsShiftPressed stays false.
+            // construction, and unhooked on Unloaded so the window does not keep the control. With
+            // no main window, IsShiftPressed stays false.
+            Window mw = null;
+            KeyEventHandler keyDown = (s1, e1) => {
+                if(e1.Key == Key.LeftShift || e1.Key == Key.RightShift)
+                    IsShiftPressed = true;
+            };
+            KeyEventHandler keyUp = (s1, e1) => {
+                if(e1.Key == Key.LeftShift || e1.Key == Key.RightShift)
+                    IsShiftPressed = false;
+            };
             Loaded += (s, e) => {
-                var mw = Application.Current?.MainWindow;
+                mw = Application.Current?.MainWindow;
                 if(mw == null)
                     return;
 
                 // Preview events tunnel from the window first, so Shift is seen wherever focus
                 // sits in that window.
-                mw.PreviewKeyDown += (s1, e1) => {
-                    if(e1.Key == Key.LeftShift || e1.Key == Key.RightShift)
-                        IsShiftPressed = true;
-                };
-
-                mw.PreviewKeyUp += (s1, e1) => {
-                    if(e1.Key == Key.LeftShift || e1.Key == Key.RightShift)
-                        IsShiftPressed = false;
-                };
+                mw.PreviewKeyDown += keyDown;
+                mw.PreviewKeyUp += keyUp;
+            };
+            Unloaded += (s, e) => {
+                if(mw == null)
+                    return;
+                mw.PreviewKeyDown -= keyDown;
+                mw.PreviewKeyUp -= keyUp;
             };
         }
 

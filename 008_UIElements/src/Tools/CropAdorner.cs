@@ -65,18 +65,18 @@ namespace UIElements.Tools
             m_dMaxHeight = this.AdornedElement.DesiredSize.Height / zoom;
             Rect cropRect = _cropRectangles[rectNumber];
 
-            // In square mode the larger of the two deltas drives both axes. Weights whose product
-            // is negative get their sign flipped so that Width and Height change by the same
-            // amount.
+            // In square mode the larger of the two deltas drives both axes. When the Width and
+            // Height weights differ in sign, the driven axis's weights are flipped so that Width and
+            // Height change by the same amount.
             if (_cropViewModel != null && _cropViewModel.IsSquareSize && !bKeepSize)
             {
                 // True when |dx| is the larger magnitude, or the two are equal.
                 if (Math.Abs(Math.Max(Math.Abs(dx), Math.Abs(dy)) - Math.Abs(dx)) < 1e-5)
                 {
                     dy = dx;
-                    // Flipping the sign keeps Left and Top moving together, so the anchored corner
-                    // stays fixed.
-                    if (drcT * drcL < 0)
+                    // Top is flipped together with Height below, so the anchored corner stays
+                    // fixed: for top-right (0, 1, 1, -1) Top moves up as Height grows.
+                    if (drcW * drcH < 0)
                     {
                         drcT = (-drcT);
                     }
@@ -90,7 +90,7 @@ namespace UIElements.Tools
                 else
                 {
                     dx = dy;
-                    if (drcT * drcL < 0)
+                    if (drcW * drcH < 0)
                     {
                         drcL = (-drcL);
                     }
@@ -643,6 +643,8 @@ namespace UIElements.Tools
             {
                 _currentCropRect = MONO_RECT;
             }
+            // A release without a move commits the current rectangle, thumb edits included.
+            rectPossibleCrop = _cropRectangles[_currentCropRect];
 
             // The start point is kept in image units.
             startDrag.X = startDrag.X / zoom;
