@@ -241,8 +241,8 @@ namespace ViBoxCloud.Stone
         }
 
         /// <summary>
-        /// Color = null sets IsFancyColor to null, which also clears the fancy fields, so they need
-        /// no separate reset here.
+        /// Color = null sets IsFancyColor to null, which also clears the fancy fields; they are
+        /// cleared here as well for a stone whose Color was already null.
         /// </summary>
         public void Clear()
         {
@@ -253,6 +253,7 @@ namespace ViBoxCloud.Stone
             CutModification = null;
             Clarity = null;
             Color = null;
+            ClearFancy();
             IsUploadedToCloud = false;
         }
 

@@ -188,6 +188,10 @@ namespace ViBoxCloud.Stone
         /// </summary>
         private int _minPosition;
         private int _maxPosition;
+        /// <summary>
+        /// Start and end of each token a field was parsed from.
+        /// </summary>
+        private List<Tuple<int, int>> _foundSpans = new List<Tuple<int, int>>();
     
         #endregion
 
@@ -439,6 +443,7 @@ namespace ViBoxCloud.Stone
             // Start with an empty span so that any token found later narrows it.
             _minPosition = _descriptionString.Length+1;
             _maxPosition = -1;
+            _foundSpans.Clear();
             
             MatchCollection weightMatches = _regexWeight.Matches(input);
             if (weightMatches.Count == 0)
@@ -462,8 +467,9 @@ namespace ViBoxCloud.Stone
         /// <summary>
         /// Finds the longest pattern that appears as a separated token, case-insensitively; on a
         /// tie the earlier pattern wins. Example: " vvs1 " matches VVS1 but not VS1, because VS1
-        /// would need a separator before it. Only the first occurrence widens the span. On failure
-        /// result is "".
+        /// would need a separator before it. An occurrence lying inside a longer token of an earlier
+        /// field, such as "gray" in the hue "gray-blue", is passed over. Only the first occurrence
+        /// taken widens the span. On failure result is "".
         /// </summary>
         private bool CheckSubStrings(List<string> patterns, out string result)
         {
@@ -480,7 +486,9 @@ namespace ViBoxCloud.Stone
                 string cleanPattern = pattern.ToLower();
                 Regex prefixwithSeparatorsRegex = new Regex(SEPARATORS_REGEXP+cleanPattern+SEPARATORS_REGEXP);
                 MatchCollection prefixwithSparatorsMatches = prefixwithSeparatorsRegex.Matches(cleanString);
-                if(prefixwithSparatorsMatches.Count == 0)
+                Match match = prefixwithSparatorsMatches.Cast<Match>().FirstOrDefault(m => !_foundSpans.Any(
+                    span => m.Index >= span.Item1 && m.Index + m.Length <= span.Item2 && m.Length < span.Item2 - span.Item1));
+                if(match == null)
                 {
                     continue; 
                 }
@@ -490,8 +498,8 @@ namespace ViBoxCloud.Stone
                 {
                     result = pattern;
                     maxLength = currentLength;
-                    minMatchPosition = prefixwithSparatorsMatches[0].Index;
-                    maxMatchPosition = prefixwithSparatorsMatches[0].Index + prefixwithSparatorsMatches[0].Length;
+                    minMatchPosition = match.Index;
+                    maxMatchPosition = match.Index + match.Length;
                 }
             }
             if (maxLength < 0)
@@ -500,6 +508,7 @@ namespace ViBoxCloud.Stone
             }
             else
             {
+                _foundSpans.Add(Tuple.Create(minMatchPosition, maxMatchPosition));
                 // The span only ever widens; a field with no match leaves it unchanged.
                 if (minMatchPosition < _minPosition)
                 {
