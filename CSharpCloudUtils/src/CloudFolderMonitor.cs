@@ -452,8 +452,6 @@ namespace CSharpCloudUtils
 		/// </summary>
 		private void GetUploadedFilesURLs()
 		{
-			bool dataWasReceived = false;
-
 			CCloudAPIManaged manager = CCloudAPIManaged.GetInstance( m_uploadType );
 			manager.SetBaseURL(CSharpUtils.ExternalPreferences.LoadPreference(CSharpUtils.ExternalPreferences.ExternalPreference.cloudUrl_str));
 			manager.SetAuthorizationParams( m_clientParams.UserName, m_clientParams.Secret );
@@ -468,22 +466,19 @@ namespace CSharpCloudUtils
 			for ( int stoneIndex = 0; stoneIndex < opResult.GetStonesCount(); stoneIndex++ )
 			{
 				CStoneParamsBaseManaged stoneParams = opResult.GetStoneParams( stoneIndex );
-				string stoneID = stoneParams.GetStoneID();
 
 				for ( int imageIndex = 0; imageIndex < opResult.GetStoneImagesCount( stoneIndex ); imageIndex++ )
 				{
 					CStoneFileManaged stoneImage = opResult.GetStoneImage( stoneIndex, imageIndex );
 					// Images and videos are matched separately so that an image and a movie with
 					// the same hash are not confused.
-					if ( GetUploadedFileURL( stoneParams, stoneImage, true ) )
-						dataWasReceived = true;
+					GetUploadedFileURL( stoneParams, stoneImage, true );
 				}
 
 				for ( int videoIndex = 0; videoIndex < opResult.GetStoneVideosCount( stoneIndex ); videoIndex++ )
 				{
 					CStoneFileManaged stoneVideo = opResult.GetStoneVideo( stoneIndex, videoIndex );
-					if ( GetUploadedFileURL( stoneParams, stoneVideo, false ) )
-						dataWasReceived = true;
+					GetUploadedFileURL( stoneParams, stoneVideo, false );
 				}
 			}
 		}

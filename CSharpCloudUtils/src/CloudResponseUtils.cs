@@ -23,7 +23,7 @@ namespace CSharpCloudUtils
             }
 
             // Integer division by 100 takes the status class, so 204 gives 2 and 404 gives 4.
-            if (in_response.GetCode() != ResultCodeManaged.OK || ((int)(in_response.GetHTTPStatusCode() / 100)) != 2)
+            if (in_response.GetCode() != ResultCodeManaged.OK || in_response.GetHTTPStatusCode() / 100 != 2)
             {
                 if (showMessage)
                 {

@@ -43,7 +43,7 @@ namespace CSharpCloudUtils
 
         public CloudSettings()
         {
-            Url = "http://collector.dev.example/api/";
+            Url = CloudConsts.CLOUD_API_BASE_URL;
         }
         public void  SaveToExternal()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.IO;
@@ -70,10 +69,8 @@ namespace CSharpCloudUtils
 
             string[] imageExts = { "jpg", "jpeg", "bmp", "png" }, movieExts = { "mov", "avi", "mp4", "webm" };
 
-            List<string> imageExtsList = new List<string>(imageExts.ToList()), movieExtsList = new List<string>(movieExts.ToList());
-
-            if (imageExtsList.Contains(ext)) return FileForUploadToCloudType.IMAGE;
-            if (movieExtsList.Contains(ext)) return FileForUploadToCloudType.MOVIE;
+            if (imageExts.Contains(ext)) return FileForUploadToCloudType.IMAGE;
+            if (movieExts.Contains(ext)) return FileForUploadToCloudType.MOVIE;
             return FileForUploadToCloudType.UNKNOWN;
 
         }

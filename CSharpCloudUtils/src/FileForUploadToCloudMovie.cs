@@ -124,8 +124,7 @@ namespace CSharpCloudUtils
 
             // The second upload runs only if the first passes the check; otherwise the first
             // result is returned.
-            bool bRes = CloudResponseUtils.CheckResponse(retOpRes, false);
-            if (!bRes)
+            if (!CloudResponseUtils.CheckResponse(retOpRes, false))
             {
                 return retOpRes;
             }

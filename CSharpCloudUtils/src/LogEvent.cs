@@ -4,11 +4,9 @@ using System;
 
 namespace CSharpCloudUtils
 {
-    using System;
 	using System.Linq;
 	using System.Text;
 	using System.Windows.Forms;
-	using System.Xml;
     
     /// <summary>
     /// Enum member names are written into saved log lines and read back with Enum.Parse, so
