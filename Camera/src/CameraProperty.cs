@@ -6,11 +6,11 @@ namespace Camera
     /// </summary>
     public struct CameraProperty
     {
-        public CameraProperty(uint v, string s)
+        public CameraProperty(uint value, string description)
             : this()
         {
-            this.Value = v;
-            this.Description = s;
+            this.Value = value;
+            this.Description = description;
         }
 
         public uint Value { get; set; }

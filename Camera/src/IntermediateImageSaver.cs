@@ -52,9 +52,9 @@ namespace Camera
 
         public int HDRFrames { get; set; }        
 
-        private long GetFolderSize(string _folderPath)
+        private long GetFolderSize(string folderPath)
         {
-            DirectoryInfo di = new DirectoryInfo(_folderPath);
+            DirectoryInfo di = new DirectoryInfo(folderPath);
             try
             {
                 long size = 0;

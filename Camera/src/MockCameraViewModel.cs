@@ -93,7 +93,7 @@ namespace Camera
             get { return null; }
         }
 
-        public byte[] _jpegImageStream { get; private set; }
+        private byte[] _jpegImageStream;
 
         public byte[] JpegImageStream
         {

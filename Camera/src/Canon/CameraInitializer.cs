@@ -24,7 +24,7 @@ namespace Camera.Canon
 			IntPtr cameraList;
 			uint errorCode = EDSDK.EdsGetCameraList(out cameraList);
 
-			IntPtr count = IntPtr.Zero;
+			IntPtr camera = IntPtr.Zero;
 			// The list is disposed on every path, including early returns, while the selected
 			// camera child outlives it.
 			using (var cameraListRef = new CanonRef(cameraList))
@@ -41,19 +41,19 @@ namespace Camera.Canon
 					return false;
 
 				// Only the first attached camera is used when several are connected.
-				errorCode = EDSDK.EdsGetChildAtIndex(cameraListRef.Ref, 0, out count);
+				errorCode = EDSDK.EdsGetChildAtIndex(cameraListRef.Ref, 0, out camera);
 			}
 
 			// On failure a non-null child is released here because the caller never receives it;
 			// on success ownership passes to the caller.
-			if (errorCode != EDSDK.EDS_ERR_OK || count == IntPtr.Zero)
+			if (errorCode != EDSDK.EDS_ERR_OK || camera == IntPtr.Zero)
 			{
 				Trace.WriteLine("Error connecting camera");
-				if (count != IntPtr.Zero)
-					EDSDK.EdsRelease(count);
+				if (camera != IntPtr.Zero)
+					EDSDK.EdsRelease(camera);
 				return false;
 			}
-			cameraPtr = count;
+			cameraPtr = camera;
 			return true;
 		}
 
