@@ -64,9 +64,7 @@ namespace Common.Composition
           
           if (importDef.IsConstraintSatisfiedBy(export))
           {
-            Tuple<ComposablePartDefinition, ExportDefinition> tuple = null;
-            
-            tuple = new Tuple<ComposablePartDefinition,ExportDefinition>(part, export);
+            Tuple<ComposablePartDefinition, ExportDefinition> tuple = new Tuple<ComposablePartDefinition,ExportDefinition>(part, export);
             
             object ret;
             // Exports without DesignTime metadata count as runtime parts, because ToBool turns a

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Waf.Applications.Services;
 
 namespace Common.Services
@@ -24,7 +23,7 @@ namespace Common.Services
     private FileDialogResult PrepareResult(IEnumerable<FileType> fileTypes)
     {
       // fileTypes must be non-null and hold at least one entry.
-      return new FileDialogResult(FileName, new List<FileType>(fileTypes.Cast<FileType>())[0]);
+      return new FileDialogResult(FileName, new List<FileType>(fileTypes)[0]);
     }
 
   }

@@ -521,19 +521,19 @@ namespace UIElements.Tools
                     // which avoids reacting to its own writes.
                     if (_reactChanges && cropParams.Any(p => ev.PropertyName == p))
                     {
-                        _cropRectangles[0] = new Rect((double)_cropViewModel.Left, (double)_cropViewModel.Top, (double)_cropViewModel.Width, (double)_cropViewModel.Height);
+                        _cropRectangles[MONO_RECT] = new Rect(_cropViewModel.Left, _cropViewModel.Top, _cropViewModel.Width, _cropViewModel.Height);
 
                         _cropRectangles[LEFT_RECT] = new Rect(
-                            (double)_cropViewModel.LeftRectLeft,
-                            (double)_cropViewModel.LeftRectTop,
-                            (double)_cropViewModel.LeftRectWidth,
-                            (double)_cropViewModel.LeftRectHeight);
+                            _cropViewModel.LeftRectLeft,
+                            _cropViewModel.LeftRectTop,
+                            _cropViewModel.LeftRectWidth,
+                            _cropViewModel.LeftRectHeight);
 
                         _cropRectangles[RIGHT_RECT] = new Rect(
-                            (double)_cropViewModel.RightRectLeft,
-                            (double)_cropViewModel.RightRectTop,
-                            (double)_cropViewModel.RightRectWidth,
-                            (double)_cropViewModel.RightRectHeight);
+                            _cropViewModel.RightRectLeft,
+                            _cropViewModel.RightRectTop,
+                            _cropViewModel.RightRectWidth,
+                            _cropViewModel.RightRectHeight);
                         // Clearing the crop in the view model hides every thumb and returns to
                         // draw mode.
                         if (ev.PropertyName == "IsCropDefined")
@@ -556,23 +556,23 @@ namespace UIElements.Tools
             if (_cropViewModel.IsStereo)
             {
                 _cropRectangles[LEFT_RECT] = new Rect(
-                    (double)_cropViewModel.LeftRectLeft,
-                    (double)_cropViewModel.LeftRectTop,
-                    (double)_cropViewModel.LeftRectWidth,
-                    (double)_cropViewModel.LeftRectHeight);
+                    _cropViewModel.LeftRectLeft,
+                    _cropViewModel.LeftRectTop,
+                    _cropViewModel.LeftRectWidth,
+                    _cropViewModel.LeftRectHeight);
                 _cropRectangles[RIGHT_RECT] = new Rect(
-                    (double)_cropViewModel.RightRectLeft,
-                    (double)_cropViewModel.RightRectTop,
-                    (double)_cropViewModel.RightRectWidth,
-                    (double)_cropViewModel.RightRectHeight);
+                    _cropViewModel.RightRectLeft,
+                    _cropViewModel.RightRectTop,
+                    _cropViewModel.RightRectWidth,
+                    _cropViewModel.RightRectHeight);
             }
             else
             {
                 _cropRectangles[MONO_RECT] = new Rect(
-                    (double)_cropViewModel.Left,
-                    (double)_cropViewModel.Top,
-                    (double)_cropViewModel.Width,
-                    (double)_cropViewModel.Height);
+                    _cropViewModel.Left,
+                    _cropViewModel.Top,
+                    _cropViewModel.Width,
+                    _cropViewModel.Height);
             }
             StartCropEdit();
 
