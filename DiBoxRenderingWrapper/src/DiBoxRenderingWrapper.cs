@@ -15,7 +15,7 @@ namespace DiBoxRenderingWrapper {
         
         public BitmapSource GetImage(int width, int height, double angle) {
             // A negative width or height wraps to a large uint in this cast.
-            return this.GetImage(((uint)(width)), ((uint)(height)), 3.141592653589793D, 0, angle);
+            return this.GetImage(((uint)(width)), ((uint)(height)), System.Math.PI, 0, angle);
         }
 
         public unsafe BitmapSource GetEdgeImage() {
@@ -31,15 +31,14 @@ namespace DiBoxRenderingWrapper {
 
         public unsafe System.UIntPtr GetPolyhedron() {
             // Zero when no polyhedron is held.
-            System.UIntPtr p = ((System.UIntPtr)(((void*)(this.m_pPolyhedron))));
-            return p;
+            return (System.UIntPtr)this.m_pPolyhedron;
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p) {
+        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
             // Both branches call gi(), so native cleanup is identical whether the flag is true or
             // false.
-            if (p) {
+            if (disposing) {
                 this.gi();
             }
             else {
