@@ -1,8 +1,7 @@
 // Stand-in for the camera maker's SDK, a device that cannot be had here: one attached camera that
 // is listed, opens a session, keeps each property value set on it and returns it when read,
 // reports its device info and takes the capacity and event handlers it is given (it raises no
-// events). Set
-// CameraAttached to false to have no camera attached.
+// events). Set CameraAttached to false to have no camera attached.
 using System;
 using System.Collections.Generic;
 
